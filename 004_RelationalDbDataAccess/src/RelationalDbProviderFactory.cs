@@ -10,8 +10,8 @@ namespace RelationalDbDataAccess
     public class RelationalDbProviderFactory
     {
         /// <summary>
-        /// Only Value1 yields a provider; every other value, including unknown ones, returns null,
-        /// so callers must check for null.
+        /// Each known database kind yields its provider; an unknown value returns null, so callers
+        /// must check for null.
         /// </summary>
         public RelationalDbProvider Create(RelationalDbServiceType relationalDbServiceType)
         {
@@ -20,14 +20,17 @@ namespace RelationalDbDataAccess
             switch (relationalDbServiceType)
             {
                 //MS SQLSERVER
-                case RelationalDbServiceType.Value1:
+                case RelationalDbServiceType.SqlServer:
                     relationalDbProvider = new MSSQLServerDbProvider();
                     break;
-                case RelationalDbServiceType.Value2:
+                case RelationalDbServiceType.Oracle:
+                    relationalDbProvider = new OracleDbProvider();
                     break;
-                case RelationalDbServiceType.Value3:
+                case RelationalDbServiceType.Postgres:
+                    relationalDbProvider = new PostgreSQLDbProvider();
                     break;
-                case RelationalDbServiceType.Value4:
+                case RelationalDbServiceType.Mysql:
+                    relationalDbProvider = new MySqlDbProvider();
                     break;
                 default:
                     break;

@@ -19,7 +19,7 @@ namespace CosmosProDataAccess.Contexts
         /// <summary>
         /// Tenants is a keyless query type, so its rows can be read but are never tracked or saved.
         /// </summary>
-        public virtual DbQuery<Tenant> Tenants { get; set; }
+        public virtual DbSet<Tenant> Tenants { get; set; }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
@@ -37,6 +37,7 @@ namespace CosmosProDataAccess.Contexts
         {
             modelBuilder.HasAnnotation("ProductVersion", "2.2.6-servicing-10079");
             modelBuilder.ApplyConfiguration(new CompanyAccessTokensMap());
+            modelBuilder.ApplyConfiguration(new TenantMap());
         }
 
         /// <summary>
@@ -45,7 +46,7 @@ namespace CosmosProDataAccess.Contexts
         /// </summary>
         public IQueryable<Tenant> GetTenantsQuery()
         {
-            var query = Tenants.FromSql(@"
+            var query = Tenants.FromSqlRaw(@"
                     Select
 	                    EMPRESA,
 	                    NOME,

@@ -1,5 +1,5 @@
 using CosmosProDataModel.Entities.Central;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 
 namespace CosmosProDataAccess.Factorys
 {

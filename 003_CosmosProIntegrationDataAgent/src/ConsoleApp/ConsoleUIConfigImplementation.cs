@@ -289,7 +289,7 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
             _WindowsRegistryConfigService.SetAgentToken(AgentToken);
             _WindowsRegistryConfigService.SetTenantToken(TenantToken);
 
-            Console.WriteLine($"Agente com nome {AgentName} e token {TenantToken} registrado com sucesso na Empresa de Id = {tenant} do portal Cosmos Pro.");
+            Console.WriteLine($"Agente com nome {AgentName} e token {TenantToken} registrado com sucesso na Empresa de Id = {tenant.EMPRESA} do portal Cosmos Pro.");
 
             if (!_WindowsServiceExecuting.CosmosProIntegrationWindowsServiceInstalled())
             {

@@ -1,6 +1,7 @@
 using CosmosProDataAccess.Contexts;
 using CosmosProDataModel.Entities.Tenant;
 using CosmosProIntegrationDataAgent.Extensions;
+using System;
 using System.Threading.Tasks;
 
 namespace CosmosProIntegrationDataAgent.Services
@@ -23,13 +24,24 @@ namespace CosmosProIntegrationDataAgent.Services
             // Links the record to its job by id only, so the job entity must already have its Id
             // set.
             _IntegrationDataAgentJobExecution.JobId = _IntegrationDataAgentJob.Id;
+            _IntegrationDataAgentJobExecution.LogText = string.Empty;
             // Only tracks the record; nothing reaches the database until the context saves
             // changes.
             _CosmosProTenantDatabaseContext.Add(_IntegrationDataAgentJobExecution);
         }
 
-        public async Task Debug(string Message) { }
+        /// <summary>
+        /// Adds one line, time and message, to the record's log; nothing is written until Save.
+        /// </summary>
+        public Task Debug(string Message)
+        {
+            _IntegrationDataAgentJobExecution.LogText += $"{DateTimeOffset.Now:yyyy-MM-dd HH:mm:ss.fff zzz} - {Message}{Environment.NewLine}";
+            return Task.CompletedTask;
+        }
 
-        public async Task Save() { }
+        public async Task Save()
+        {
+            await _CosmosProTenantDatabaseContext.SaveChangesAsync();
+        }
     }
 }

@@ -1,7 +1,7 @@
 using RelationalDbDataAccess.DbProviders.Relational.Abstract;
 using System.Data;
 using System.Data.Common;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 
 namespace RelationalDbDataAccess.DbProviders.Relational
 {

@@ -37,7 +37,7 @@ namespace RelationalDbDataAccess.DbProviders.Relational.Abstract
             return Table;
         }
 
-        private struct ColumnDefinition
+        public struct ColumnDefinition
         {
             public string ColumnName { get; set; }
             public int ColumnOrdinal { get; set; }
@@ -53,7 +53,7 @@ namespace RelationalDbDataAccess.DbProviders.Relational.Abstract
         /// Maps a CLR type to a SQL Server type; any type not listed, or a null type, throws
         /// InvalidCastException.
         /// </summary>
-        private static DataType GetTypeFromSchemaColumn(ColumnDefinition columDefinition)
+        public virtual DataType GetTypeFromSchemaColumn(ColumnDefinition columDefinition)
         {
             if (columDefinition.DataType != null)
             {
@@ -144,7 +144,7 @@ namespace RelationalDbDataAccess.DbProviders.Relational.Abstract
         /// <summary>
         /// Nullability follows AllowDBNull from the source schema.
         /// </summary>
-        private static Column ColumnDefinitionToSmoColumn(Table tb, ColumnDefinition ColumnDefinition)
+        private Column ColumnDefinitionToSmoColumn(Table tb, ColumnDefinition ColumnDefinition)
         {
             Column Column = new Column
             {

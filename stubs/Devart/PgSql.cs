@@ -61,15 +61,14 @@ namespace Devart.Data.PostgreSql
             ["timestamptz"] = PgSqlType.TimeStampTZ, ["bytea"] = PgSqlType.ByteA, ["uuid"] = PgSqlType.Uuid
         };
 
-        private readonly IReadOnlyList<NpgsqlDbColumn> _Columns;
+        // Read once, when the schema table first asks for a column's server type.
+        private IReadOnlyList<NpgsqlDbColumn> _Columns;
 
-        internal PgSqlDataReader(NpgsqlDataReader inner) : base(inner)
-        {
-            _Columns = inner.GetColumnSchema();
-        }
+        internal PgSqlDataReader(NpgsqlDataReader inner) : base(inner) { }
 
         protected override int GetProviderType(int ordinal, DataRow innerSchemaRow)
         {
+            _Columns ??= ((NpgsqlDataReader)Inner).GetColumnSchema();
             return _ServerTypes.TryGetValue(_Columns[ordinal].PostgresType.InternalName, out PgSqlType Type) ? (int)Type : 0;
         }
 

@@ -117,6 +117,17 @@ namespace CosmosProIntegrationDataAgent.Tests
         }
 
         [Fact]
+        public void CentralContextWithoutOptionsConnectsThroughTheSetting()
+        {
+            using var Central = new CosmosProCentralDatabaseContext();
+
+            // appsettings.json beside the program, here beside the tests, points at this machine.
+            var Connection = new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(Central.Database.GetConnectionString());
+            Assert.Equal("localhost", Connection.DataSource);
+            Assert.Equal("DASHBOARD_WEB_CENTRAL", Connection.InitialCatalog);
+        }
+
+        [Fact]
         public async Task ExecutionLogSavesOneRecordWithEveryLine()
         {
             var Log = new IntegrationDataAgentJobExecutionLogService(_Tenant, new IntegrationDataAgentJob { Id = 7 });

@@ -1,6 +1,8 @@
 using CosmosProDataAccess.Entities.Mappings.Central;
 using CosmosProDataModel.Entities.Central;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using System;
 using System.Linq;
 
 namespace CosmosProDataAccess.Contexts
@@ -23,13 +25,19 @@ namespace CosmosProDataAccess.Contexts
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
-            // The built-in connection applies only when no options were passed in, such as with
-            // the parameterless constructor.
+            // The setting ConnectionStrings:CosmosProCentral, from appsettings.json beside the
+            // program or from the environment, applies only when no options were passed in, such
+            // as with the parameterless constructor.
             if (!optionsBuilder.IsConfigured)
             {
                 optionsBuilder
                     .UseLazyLoadingProxies()
-                    .UseSqlServer("Server = central-db.example; Database = DASHBOARD_WEB_CENTRAL; User Id = app_user;Password = <PASSWORD>;");
+                    .UseSqlServer(new ConfigurationBuilder()
+                        .SetBasePath(AppContext.BaseDirectory)
+                        .AddJsonFile("appsettings.json", optional: true)
+                        .AddEnvironmentVariables()
+                        .Build()
+                        .GetConnectionString("CosmosProCentral"));
             }
         }
 

@@ -32,8 +32,10 @@ namespace CosmosProDataAccess.Factorys
                     .Where(ct => ct.Token == TenantToken)
                     .FirstOrDefault();
                 
-                // The token row is dereferenced without a null check, so an unknown token fails
-                // here rather than returning null.
+                // An unknown token is refused here, before its company is looked up.
+                if (Token == null)
+                    throw new ArgumentException($"Token de acesso {TenantToken} inexistente.", nameof(TenantToken));
+
                 var Tenant =
                     _CosmosProCentralDatabaseContext.GetTenantsQuery()
                     .Where(t => t.EMPRESA == Token.CompanyId)

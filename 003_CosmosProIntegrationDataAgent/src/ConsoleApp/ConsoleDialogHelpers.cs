@@ -169,6 +169,12 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
                 result = default(T);
                 return false;
             }
+            catch (ArgumentException)
+            {
+                // Number converters wrap the parse error of empty or non-numeric text in this one.
+                result = default(T);
+                return false;
+            }
         }
         /// <summary>
         /// Falls back to the field name when no Description attribute is present, as with Voltar or

@@ -245,6 +245,8 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
 
             //Tornar possível operações na database do Tenant.
             _CosmosProTenantDatabaseContext = _CosmosProTenantDatabaseContextFactory.Create(tenant);
+            // Released when this setup ends, whichever way it ends.
+            using var TenantDatabaseContext = _CosmosProTenantDatabaseContext;
 
             #region Testar se a solicitação de Agente pode ser atendida.
 
@@ -383,7 +385,7 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
 
         /// <summary>
         /// Starts this same executable with the given arguments through the shell with the "runas"
-        /// verb so it runs elevated, and blocks until that process exits.
+        /// verb so it runs elevated, blocks until that process exits and throws when it fails.
         /// </summary>
         private void RunCurrentAssembly(string Args)
         {
@@ -402,9 +404,15 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
             startInfo.Verb = "runas";
             var process = new Process();
             process.EnableRaisingEvents = true;
-            var p = Process.Start(startInfo);
+            using var p = Process.Start(startInfo);
             p.WaitForExit();
             var exitCode = p.ExitCode;
+            if (exitCode != 0)
+            {
+                string message = $"A execução do Agente com '{Args}' terminou com código {exitCode}.";
+                Serilog.Log.Logger.Error(message);
+                throw new Exception(message);
+            }
         }
 
 

@@ -55,7 +55,9 @@ namespace CosmosProIntegrationDataAgent.Extensions
                     }
                     else
                     {
-                        foreach (var obj in wmiService.Get())
+                        using (wmiService)
+                        using (ManagementObjectCollection Results = wmiService.Get())
+                        foreach (var obj in Results)
                         {
                             sMode = ((ManagementObject)obj).GetPropertyValue("StartMode").ToString();
                             switch (sMode)

@@ -133,6 +133,9 @@ namespace CosmosProIntegrationDataAgent.Jobs
             // A tenant database context is only available once the tenant is known, so it cannot
             // be injected through the constructor.
             _CosmosProTenantDatabase = _CosmosProTenantDatabaseContextFactory.Create(Tenant);
+            // Released, with the connection that GetScriptRemoteVariables opens on it, when the
+            // run ends, whether it ends in an exception or not.
+            using var TenantDatabaseContext = _CosmosProTenantDatabase;
 
             _ValidateTenantTokensUtil = new(_CosmosProTenantDatabase);
 
@@ -394,7 +397,7 @@ namespace CosmosProIntegrationDataAgent.Jobs
                 {
                     throw ex;
                 }
-                SqlDataReader reader;
+                SqlDataReader reader = null;
                 try
                 {
                     reader = await InitialParametersCommand.ExecuteReaderAsync();
@@ -402,6 +405,7 @@ namespace CosmosProIntegrationDataAgent.Jobs
                 }
                 catch (Exception ex)
                 {
+                    reader?.Close();
                     throw ex;
                 }
                 reader.Close();
@@ -458,7 +462,7 @@ namespace CosmosProIntegrationDataAgent.Jobs
         {
             // Columns are mapped by position because no ColumnMappings are set, so the DataTable
             // column order must match the generated #Data layout.
-            var sqlBulk = new SqlBulkCopy(connection)
+            using var sqlBulk = new SqlBulkCopy(connection)
             {
                 DestinationTableName = "#Data"
             };

@@ -106,6 +106,8 @@ namespace CosmosProIntegrationDataAgent.Jobs
 
             var Tenant = _ValidateCosmosInquilinoTokenResult.Tenant;
             _CosmosProTenantDatabaseContext = _CosmosProTenantDatabaseContextFactory.Create(Tenant);
+            // Released when the pass ends, whether it ends in an exception or not.
+            using var TenantDatabaseContext = _CosmosProTenantDatabaseContext;
             _ValidateTenantTokensUtil = new(_CosmosProTenantDatabaseContext);
 
             (bool isTokensValid, IntegrationDataAgent _ValidateCosmosAgentTokenResult) _ValidateCosmosAgentTokenResult;
@@ -195,7 +197,9 @@ namespace CosmosProIntegrationDataAgent.Jobs
 
                     try
                     {
-                        await _DefautScheduler.ScheduleJob(trigCronJob.Item2, trigCronJob.Item1);
+                        // A renamed job's trigger has the key of its old entry's trigger, so it is
+                        // taken over here; RemoveOldIntegrationJobs then deletes the old entry.
+                        await _DefautScheduler.ScheduleJob(trigCronJob.Item2, new[] { trigCronJob.Item1 }, true);
                     }
                     catch (Exception e)
                     {
@@ -229,8 +233,8 @@ namespace CosmosProIntegrationDataAgent.Jobs
         }
 
         /// <summary>
-        /// Schedules are removed by comparing the JobId stored in the job data, not the job name. A
-        /// renamed job is added under its new name here and its old entry is deleted.
+        /// Schedules are removed by comparing the JobId stored in the job data and the job name. A
+        /// renamed job is added under its new name first and its old entry is deleted here.
         /// </summary>
         private async Task RemoveOldIntegrationJobs()
         {
@@ -242,7 +246,7 @@ namespace CosmosProIntegrationDataAgent.Jobs
                 var jobDifinition = await _DefautScheduler.GetJobDetail(jobKey);
                 var IntegrationJobId = jobDifinition.JobDataMap.GetInt("JobId");
 
-                var aux = ActiveAgentJobs.FirstOrDefault(c => c.Id == IntegrationJobId);
+                var aux = ActiveAgentJobs.FirstOrDefault(c => c.Id == IntegrationJobId && c.Name == jobKey.Name);
 
                 if (aux == null)
                 {

@@ -66,10 +66,10 @@ namespace CosmosProIntegrationDataAgent.Tests
         {
             var (Data, Script) = await ExtractAndScript(_Factory.Create(RelationalDbServiceType.Postgres), 5432, @"
                 create temp table sample (name varchar(50) not null, note text, amount numeric(10,2),
-                    created timestamp, changed timestamptz, day date, ratio double precision, active boolean, id uuid);
+                    created timestamp, changed timestamptz, day date, ratio double precision, active boolean, id uuid, remark varchar(10000));
                 insert into sample values
-                    ('first', 'x', 12.34, now(), now(), current_date, 0.5, true, gen_random_uuid()),
-                    ('second', 'y', 1, now(), now(), current_date, 1, false, gen_random_uuid());");
+                    ('first', 'x', 12.34, now(), now(), current_date, 0.5, true, gen_random_uuid(), 'r'),
+                    ('second', 'y', 1, now(), now(), current_date, 1, false, gen_random_uuid(), 'r');");
 
             Assert.Single(Data.Rows);
             Assert.Equal(12.34m, Data.Rows[0]["amount"]);
@@ -83,6 +83,7 @@ namespace CosmosProIntegrationDataAgent.Tests
             Assert.Contains("[ratio] [float]", Script);
             Assert.Contains("[active] [bit] NULL", Script);
             Assert.Contains("[id] [uniqueidentifier] NULL", Script);
+            Assert.Contains("[remark] [varchar](max) NULL", Script);
         }
 
         [Fact]
@@ -123,12 +124,12 @@ namespace CosmosProIntegrationDataAgent.Tests
         }
 
         [Fact]
-        public void BaseMappingCutsStringsAbove8000AndRefusesUnmappedTypes()
+        public void BaseMappingCutsStringsAbove4000AndBinariesAbove8000AndRefusesUnmappedTypes()
         {
             var SqlServer = _Factory.Create(RelationalDbServiceType.SqlServer);
 
-            Assert.Equal(DataType.NVarChar(8000), SqlServer.GetTypeFromSchemaColumn(new ColumnDefinition { DataType = typeof(string), ColumnSize = 8000 }));
-            Assert.Equal(DataType.NVarCharMax, SqlServer.GetTypeFromSchemaColumn(new ColumnDefinition { DataType = typeof(string), ColumnSize = 8001 }));
+            Assert.Equal(DataType.NVarChar(4000), SqlServer.GetTypeFromSchemaColumn(new ColumnDefinition { DataType = typeof(string), ColumnSize = 4000 }));
+            Assert.Equal(DataType.NVarCharMax, SqlServer.GetTypeFromSchemaColumn(new ColumnDefinition { DataType = typeof(string), ColumnSize = 4001 }));
             Assert.Equal(DataType.VarBinaryMax, SqlServer.GetTypeFromSchemaColumn(new ColumnDefinition { DataType = typeof(byte[]), ColumnSize = 8001 }));
             Assert.Throws<InvalidCastException>(() => SqlServer.GetTypeFromSchemaColumn(new ColumnDefinition { DataType = typeof(double) }));
         }

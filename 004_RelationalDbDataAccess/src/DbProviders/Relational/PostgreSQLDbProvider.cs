@@ -52,8 +52,9 @@ namespace RelationalDbDataAccess.DbProviders.Relational
                 if (columDefinition.DataType == typeof(string))
                 {
                     // A ColumnSize of -1 marks a string with no length limit, which becomes
-                    // varchar(max); any other size is kept as given.
-                    if (columDefinition.ColumnSize == -1)
+                    // varchar(max), as does a size above varchar's limit of 8000; any other size
+                    // is kept as given.
+                    if (columDefinition.ColumnSize == -1 || columDefinition.ColumnSize > 8000)
                         return DataType.VarCharMax;
                     else
                         return DataType.VarChar(columDefinition.ColumnSize);

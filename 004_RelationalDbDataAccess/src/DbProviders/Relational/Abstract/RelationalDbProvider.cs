@@ -59,9 +59,9 @@ namespace RelationalDbDataAccess.DbProviders.Relational.Abstract
             {
                 if (columDefinition.DataType == typeof(string))
                 {
-                    // Sizes above 8000 become nvarchar(max), e.g. 8001 gives max, while 255 gives
-                    // nvarchar(255).
-                    if (columDefinition.ColumnSize > 8000)
+                    // Sizes above 4000, nvarchar's limit, become nvarchar(max), e.g. 4001 gives
+                    // max, while 255 gives nvarchar(255).
+                    if (columDefinition.ColumnSize > 4000)
                     {
                         return DataType.NVarCharMax;
                     }
@@ -100,7 +100,7 @@ namespace RelationalDbDataAccess.DbProviders.Relational.Abstract
                 }
                 else if (columDefinition.DataType == typeof(byte[]))
                 {
-                    // Same 8000 cutoff as strings: larger binary columns become varbinary(max).
+                    // varbinary's limit is 8000: larger binary columns become varbinary(max).
                     if (columDefinition.ColumnSize > 8000)
                     {
                         return DataType.VarBinaryMax;

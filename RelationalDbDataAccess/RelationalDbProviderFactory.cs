@@ -15,7 +15,7 @@ namespace RelationalDbDataAccess
         /// </summary>
         public RelationalDbProvider Create(RelationalDbServiceType relationalDbServiceType)
         {
-            RelationalDbProvider relationalDbProvider = null; ;
+            RelationalDbProvider relationalDbProvider = null;
 
             switch (relationalDbServiceType)
             {

@@ -38,9 +38,7 @@ namespace RelationalDbDataAccess.DbProviders.Relational
         /// </summary>
         public override DataTable GetSchemaTable(IDataReader reader)
         {
-            SqlDataReader MSSQLReader = (reader as SqlDataReader);
-
-            return MSSQLReader.GetSchemaTable();
+            return (reader as SqlDataReader).GetSchemaTable();
         }
     }
 }

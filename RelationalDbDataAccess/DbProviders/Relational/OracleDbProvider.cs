@@ -19,18 +19,18 @@ namespace RelationalDbDataAccess.DbProviders.Relational
         /// </summary>
         public override DbConnection CreateConnection(string HostName, int ServicePort, string InitialCatalog, string User, string Password)
         {
-            string serverIp = HostName;
+            string dataSource = HostName;
             if(ServicePort != 0)            
-                serverIp += String.Format(":{0}",ServicePort);
+                dataSource += String.Format(":{0}",ServicePort);
             if (!String.IsNullOrEmpty(InitialCatalog))
-                serverIp = serverIp + "/" + InitialCatalog;
+                dataSource = dataSource + "/" + InitialCatalog;
 
-            OracleConnectionStringBuilder stringBuilder = new OracleConnectionStringBuilder();
-            stringBuilder.DataSource = serverIp;
-            stringBuilder.UserID = User;
-            stringBuilder.Password = Password;
+            OracleConnectionStringBuilder connectionStringBuilder = new OracleConnectionStringBuilder();
+            connectionStringBuilder.DataSource = dataSource;
+            connectionStringBuilder.UserID = User;
+            connectionStringBuilder.Password = Password;
 
-            return new OracleConnection(stringBuilder.ConnectionString);
+            return new OracleConnection(connectionStringBuilder.ConnectionString);
         }
 
         public override DbCommand CreateDbCommand(string Text)
@@ -84,14 +84,13 @@ namespace RelationalDbDataAccess.DbProviders.Relational
                 else if (columDefinition.DataType == typeof(decimal))
                 {
                     // Decimal columns of provider type Decimal become float; any other decimal
-                    // uses the schema scale and precision, which must not be null or the cast
-                    // throws.
+                    // uses the schema scale and precision, which must not be null.
                     return columDefinition.ProviderType switch
                     {
                         (int)OracleDbType.Decimal => DataType.Float,
                         _ => DataType.Numeric(
-                                (int)columDefinition.NumericScale,
-                                (int)columDefinition.NumericPrecision
+                                columDefinition.NumericScale,
+                                columDefinition.NumericPrecision
                                 ),
                     };
                 }
@@ -113,7 +112,7 @@ namespace RelationalDbDataAccess.DbProviders.Relational
                     // NumericScale; every other date type becomes datetime2(7).
                     return columDefinition.ProviderType switch
                     {
-                        (int)OracleDbType.TimeStampTZ => DataType.DateTimeOffset((int)columDefinition.NumericScale),
+                        (int)OracleDbType.TimeStampTZ => DataType.DateTimeOffset(columDefinition.NumericScale),
                         _ => DataType.DateTime2(7),
                     };
                 }

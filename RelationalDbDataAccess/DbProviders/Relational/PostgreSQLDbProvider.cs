@@ -77,8 +77,8 @@ namespace RelationalDbDataAccess.DbProviders.Relational
                         (int)PgSqlType.Double => DataType.Float,
                         (int)PgSqlType.Money => DataType.Money,
                         _ => DataType.Numeric(
-                                (int)columDefinition.NumericScale,
-                                (int)columDefinition.NumericPrecision
+                                columDefinition.NumericScale,
+                                columDefinition.NumericPrecision
                                 ),
                     };
                 }
@@ -98,7 +98,7 @@ namespace RelationalDbDataAccess.DbProviders.Relational
                 {
                     // NumericScale becomes the fractional-second precision of time and must not be
                     // null.
-                    return DataType.Time((int)columDefinition.NumericScale);
+                    return DataType.Time(columDefinition.NumericScale);
                 }
                 else if (columDefinition.DataType == typeof(DateTime))
                 {
@@ -112,7 +112,7 @@ namespace RelationalDbDataAccess.DbProviders.Relational
                         _ => DataType.DateTime2(7),
                     };
                 }
-                else if (columDefinition.DataType == typeof(Boolean) || columDefinition.DataType == typeof(Boolean))
+                else if (columDefinition.DataType == typeof(Boolean))
                 {
                     return DataType.Bit;
                 }

@@ -76,7 +76,7 @@ namespace RelationalDbDataAccess.DbProviders.Relational.Abstract
                 }
                 else if (columDefinition.DataType == typeof(decimal))
                 {
-                    return DataType.Numeric((int)columDefinition.NumericScale, (int)columDefinition.NumericPrecision);
+                    return DataType.Numeric(columDefinition.NumericScale, columDefinition.NumericPrecision);
                 }
                 else if (columDefinition.DataType == typeof(DateTime))
                 {
@@ -86,7 +86,7 @@ namespace RelationalDbDataAccess.DbProviders.Relational.Abstract
                 {
                     return DataType.DateTimeOffset(7);
                 }
-                else if (columDefinition.DataType == typeof(bool) || columDefinition.DataType == typeof(Boolean))
+                else if (columDefinition.DataType == typeof(bool))
                 {
                     return DataType.Bit;
                 }
@@ -126,7 +126,7 @@ namespace RelationalDbDataAccess.DbProviders.Relational.Abstract
         /// </summary>
         private static ColumnDefinition GetColumnDefinitionFromSchemaDataRow(DataRow dataRow)
         {
-            ColumnDefinition ColumnDefinition = new ColumnDefinition
+            return new ColumnDefinition
             {
                 ColumnName = dataRow.Field<string>("ColumnName"),
                 ColumnOrdinal = dataRow.Field<int>("ColumnOrdinal"),
@@ -137,8 +137,6 @@ namespace RelationalDbDataAccess.DbProviders.Relational.Abstract
                 ProviderType = dataRow.Field<int>("ProviderType"),
                 AllowDBNull = dataRow.Field<bool>("AllowDBNull")
             };
-
-            return ColumnDefinition;
         }
 
         /// <summary>
@@ -146,14 +144,13 @@ namespace RelationalDbDataAccess.DbProviders.Relational.Abstract
         /// </summary>
         private Column ColumnDefinitionToSmoColumn(Table tb, ColumnDefinition ColumnDefinition)
         {
-            Column Column = new Column
+            return new Column
             {
                 Parent = tb,
                 Name = ColumnDefinition.ColumnName,
                 DataType = GetTypeFromSchemaColumn(ColumnDefinition),
                 Nullable = ColumnDefinition.AllowDBNull
             };
-            return Column;
         }
     }
 }

@@ -54,7 +54,7 @@ namespace CosmosProDataAccess.Contexts
         /// </summary>
         public IQueryable<Tenant> GetTenantsQuery()
         {
-            var query = Tenants.FromSqlRaw(@"
+            return Tenants.FromSqlRaw(@"
                     Select
 	                    EMPRESA,
 	                    NOME,
@@ -66,8 +66,6 @@ namespace CosmosProDataAccess.Contexts
 	                    DESATIVADO
                     From
 	                    Empresas A");
-
-            return query;
         }
     }
 

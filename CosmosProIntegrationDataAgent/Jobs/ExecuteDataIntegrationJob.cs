@@ -85,12 +85,12 @@ namespace CosmosProIntegrationDataAgent.Jobs
                 var message = "Agente não Configurado(HostToken)";
                 Log.Logger.Warning(message);
                 throw new JobExecutionException(message);
-            };
+            }
 
-            (bool TenantIsValid, Tenant Tenant) _ValidateCosmosInquilinoTokenResult;
+            (bool TenantIsValid, Tenant Tenant) ValidateCosmosInquilinoTokenResult;
             try
             {
-                _ValidateCosmosInquilinoTokenResult = await _ValidateCentralTokensUtil.ValidateCosmosTenantToken(TenantToken);
+                ValidateCosmosInquilinoTokenResult = await _ValidateCentralTokensUtil.ValidateCosmosTenantToken(TenantToken);
             }
             catch (Exception ex)
             {
@@ -98,14 +98,14 @@ namespace CosmosProIntegrationDataAgent.Jobs
                 Log.Logger.Error(ex, message);
                 throw new JobExecutionException(message, ex);
             }
-            if (!_ValidateCosmosInquilinoTokenResult.TenantIsValid)
+            if (!ValidateCosmosInquilinoTokenResult.TenantIsValid)
             {
                 var message = $"Token do Inquilino Inválido ou Inexistente no Servidor Cosmos Pro.";
                 Log.Logger.Error(message);
                 throw new JobExecutionException(message);
             }
 
-            var Tenant = _ValidateCosmosInquilinoTokenResult.Tenant;
+            var Tenant = ValidateCosmosInquilinoTokenResult.Tenant;
 
 
             bool tryGetProcessAgentResult;
@@ -139,7 +139,7 @@ namespace CosmosProIntegrationDataAgent.Jobs
 
             _ValidateTenantTokensUtil = new(_CosmosProTenantDatabase);
 
-            (bool isTokensValid, CosmosProDataModel.Entities.Tenant.IntegrationDataAgent _ValidateCosmosAgentTokenResult) ValidateCosmosAgentTokenResult;
+            (bool isTokensValid, CosmosProDataModel.Entities.Tenant.IntegrationDataAgent IntegrationDataAgent) ValidateCosmosAgentTokenResult;
             
             try
             {
@@ -192,7 +192,7 @@ namespace CosmosProIntegrationDataAgent.Jobs
                 throw new JobExecutionException(message);
             }
 
-            var IntegrationDataAgent = ValidateCosmosAgentTokenResult._ValidateCosmosAgentTokenResult;
+            var IntegrationDataAgent = ValidateCosmosAgentTokenResult.IntegrationDataAgent;
 
             // This catches an agent token that has been moved to another machine. The job stays
             // scheduled here but fails on every firing until the manager removes it.
@@ -250,7 +250,7 @@ namespace CosmosProIntegrationDataAgent.Jobs
                 // Each column of the parameter row becomes a command parameter with the same name,
                 // so the extraction query must use exactly those column names as its parameter
                 // names.
-                GetSQLParametersArray(ExtractionCommand, ScriptRemoteVariables);
+                AddSQLParameters(ExtractionCommand, ScriptRemoteVariables);
 
                 try
                 {
@@ -418,16 +418,16 @@ namespace CosmosProIntegrationDataAgent.Jobs
             }
             return parametersTable.Rows.Count > 0 ? parametersTable.Rows[0] : null;
         }
-        private void GetSQLParametersArray(DbCommand Command, DataRow dataRow)
+        private void AddSQLParameters(DbCommand Command, DataRow dataRow)
         {
             if (dataRow == null) return;
 
             foreach (DataColumn column in dataRow.Table.Columns)
             {
-                var parameters = Command.CreateParameter();
-                parameters.ParameterName = column.ColumnName;
-                parameters.Value = dataRow[column];
-                Command.Parameters.Add(parameters);
+                var parameter = Command.CreateParameter();
+                parameter.ParameterName = column.ColumnName;
+                parameter.Value = dataRow[column];
+                Command.Parameters.Add(parameter);
             }
         }
         /// <summary>
@@ -439,16 +439,16 @@ namespace CosmosProIntegrationDataAgent.Jobs
             string QueryReturnStructureProposalScript = "";
             var ServerSql = _SqlServerSmoServerFactory.Create(tenant);
 
-            Database CosmosProCentral = ServerSql.Databases[ServerSql.ConnectionContext.DatabaseName];
+            Database TenantDatabase = ServerSql.Databases[ServerSql.ConnectionContext.DatabaseName];
 
-            Table _TemporaryGeneralDataTable;
+            Table TemporaryGeneralDataTable;
             try
             {
-                _TemporaryGeneralDataTable = _RelationalDbProvider.GetSmoTable(CosmosProCentral, QuerySchemaTable, QuerySchemaTable.TableName);
+                TemporaryGeneralDataTable = _RelationalDbProvider.GetSmoTable(TenantDatabase, QuerySchemaTable, QuerySchemaTable.TableName);
             }
             catch (Exception ex) { throw ex; }
 
-            foreach (var script in _TemporaryGeneralDataTable.Script())
+            foreach (var script in TemporaryGeneralDataTable.Script())
             {
                 QueryReturnStructureProposalScript += script;
             }

@@ -83,47 +83,47 @@ namespace CosmosProIntegrationDataAgent.Jobs
                 throw new JobExecutionException(message);
             }
 
-            (bool TenantIsValid, Tenant Tenant) _ValidateCosmosInquilinoTokenResult;
+            (bool TenantIsValid, Tenant Tenant) ValidateCosmosInquilinoTokenResult;
 
             // A failure or invalid result from the central server does not remove schedules, so
             // existing jobs keep firing. Each of them checks the tenant token again itself.
             try
             {
-                _ValidateCosmosInquilinoTokenResult = await _ValidateCentralTokensUtil.ValidateCosmosTenantToken(TenantToken);
+                ValidateCosmosInquilinoTokenResult = await _ValidateCentralTokensUtil.ValidateCosmosTenantToken(TenantToken);
             }
             catch (Exception ex)
             {
-                var message1 = $"Erro ao Validar Token do Inquilino no Servidor Cosmos Pro.";
-                Log.Logger.Error(ex, message1);
-                throw new JobExecutionException(message1, ex);
+                message = "Erro ao Validar Token do Inquilino no Servidor Cosmos Pro.";
+                Log.Logger.Error(ex, message);
+                throw new JobExecutionException(message, ex);
             }
-            if (!_ValidateCosmosInquilinoTokenResult.TenantIsValid)
+            if (!ValidateCosmosInquilinoTokenResult.TenantIsValid)
             {
-                var message2 = $"Token do Inquilino Inválido ou Inexistente no Servidor Cosmos Pro.";
-                Log.Logger.Error(message2);
-                throw new JobExecutionException(message2);
+                message = "Token do Inquilino Inválido ou Inexistente no Servidor Cosmos Pro.";
+                Log.Logger.Error(message);
+                throw new JobExecutionException(message);
             }
 
-            var Tenant = _ValidateCosmosInquilinoTokenResult.Tenant;
+            var Tenant = ValidateCosmosInquilinoTokenResult.Tenant;
             _CosmosProTenantDatabaseContext = _CosmosProTenantDatabaseContextFactory.Create(Tenant);
             // Released when the pass ends, whether it ends in an exception or not.
             using var TenantDatabaseContext = _CosmosProTenantDatabaseContext;
             _ValidateTenantTokensUtil = new(_CosmosProTenantDatabaseContext);
 
-            (bool isTokensValid, IntegrationDataAgent _ValidateCosmosAgentTokenResult) _ValidateCosmosAgentTokenResult;
+            (bool isTokensValid, IntegrationDataAgent IntegrationDataAgent) ValidateCosmosAgentTokenResult;
 
             try
             {
-                _ValidateCosmosAgentTokenResult = await _ValidateTenantTokensUtil.ValidateCosmosAgentToken(AgentToken, HostToken);
+                ValidateCosmosAgentTokenResult = await _ValidateTenantTokensUtil.ValidateCosmosAgentToken(AgentToken, HostToken);
             }
             catch (Exception ex)
             {
-                var message3 = "Erro ao tentar validar Token do Agente no Servidor Cosmos Pro.";
-                Log.Logger.Error(ex, message3);
-                throw new JobExecutionException(message3, ex);
+                message = "Erro ao tentar validar Token do Agente no Servidor Cosmos Pro.";
+                Log.Logger.Error(ex, message);
+                throw new JobExecutionException(message, ex);
             }
 
-            if (!_ValidateCosmosAgentTokenResult.isTokensValid)
+            if (!ValidateCosmosAgentTokenResult.isTokensValid)
             {
                 message = "Token do Agente ou do Host Inválido ou Inexistente no Servidor Cosmos Pro.";
                 Log.Logger.Error(message);
@@ -143,9 +143,9 @@ namespace CosmosProIntegrationDataAgent.Jobs
             }
             catch (Exception ex)
             {
-                var message6 = "Erro ao Agendar Jobs do Agente.";
-                Log.Logger.Error(ex, message6);
-                throw new JobExecutionException(message6, ex);
+                message = "Erro ao Agendar Jobs do Agente.";
+                Log.Logger.Error(ex, message);
+                throw new JobExecutionException(message, ex);
             }
 
             try
@@ -154,16 +154,16 @@ namespace CosmosProIntegrationDataAgent.Jobs
             }
             catch (Exception ex)
             {
-                var message7 = "Erro ao remover Agendas de Jobs do Agente.";
-                Log.Logger.Error(ex, message7);
-                throw new JobExecutionException(message7, ex);
+                message = "Erro ao remover Agendas de Jobs do Agente.";
+                Log.Logger.Error(ex, message);
+                throw new JobExecutionException(message, ex);
             }
 
             // The sign of life is saved only after both scheduling steps succeed.
             var VersaoDoExecutavel = Assembly.GetExecutingAssembly().GetName().Version;
 
-            _ValidateCosmosAgentTokenResult._ValidateCosmosAgentTokenResult.AgentVersionLastSignOfLife = VersaoDoExecutavel.ToString();
-            _ValidateCosmosAgentTokenResult._ValidateCosmosAgentTokenResult.TimeLastSignOfLife = DateTimeOffset.Now;
+            ValidateCosmosAgentTokenResult.IntegrationDataAgent.AgentVersionLastSignOfLife = VersaoDoExecutavel.ToString();
+            ValidateCosmosAgentTokenResult.IntegrationDataAgent.TimeLastSignOfLife = DateTimeOffset.Now;
 
             try
             {
@@ -171,9 +171,9 @@ namespace CosmosProIntegrationDataAgent.Jobs
             }
             catch (Exception ex)
             {
-                var message4 = "Erro atualizar Sinais Vitais no Servidor Cosmos Pro.";
-                Log.Logger.Error(ex, message4);
-                throw new JobExecutionException(message4, ex);
+                message = "Erro atualizar Sinais Vitais no Servidor Cosmos Pro.";
+                Log.Logger.Error(ex, message);
+                throw new JobExecutionException(message, ex);
             }
         }
 
@@ -246,9 +246,9 @@ namespace CosmosProIntegrationDataAgent.Jobs
                 var jobDifinition = await _DefautScheduler.GetJobDetail(jobKey);
                 var IntegrationJobId = jobDifinition.JobDataMap.GetInt("JobId");
 
-                var aux = ActiveAgentJobs.FirstOrDefault(c => c.Id == IntegrationJobId && c.Name == jobKey.Name);
+                var MatchingActiveJob = ActiveAgentJobs.FirstOrDefault(c => c.Id == IntegrationJobId && c.Name == jobKey.Name);
 
-                if (aux == null)
+                if (MatchingActiveJob == null)
                 {
                     await _DefautScheduler.DeleteJob(jobKey);
                 }
@@ -261,7 +261,7 @@ namespace CosmosProIntegrationDataAgent.Jobs
                .WithIdentity(jobKey)
                .WithDescription(JobDefinitionOnServer.Description)
                .StoreDurably()
-               .UsingJobData("JobId", Convert.ToInt32(JobDefinitionOnServer.Id))
+               .UsingJobData("JobId", JobDefinitionOnServer.Id)
                .Build();
 
             job.JobDataMap["JobRowVersion"] = JobDefinitionOnServer.RowVersion;

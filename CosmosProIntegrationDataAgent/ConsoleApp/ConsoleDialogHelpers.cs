@@ -17,7 +17,7 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
         /// </summary>
         public static TEnum GetUserChoiceInList<TEnum>(string Title = "Escolha uma Opção:") where TEnum : Enum
         {
-            bool OptionError = false;
+            bool OptionValid = false;
 
             //Transforma Enum em Lista.
             Array EnumValues = Enum.GetValues(typeof(TEnum));
@@ -36,16 +36,14 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
 
                 }
                 UserStringInput = Console.ReadLine();
-                // The flag means "input accepted", despite its name: true only after parsing and
-                // the membership check both pass.
-                OptionError = int.TryParse(UserStringInput, out UserIntInput);
-                if (OptionError)
+                OptionValid = int.TryParse(UserStringInput, out UserIntInput);
+                if (OptionValid)
                 {
                     // A number that parses but is not a member, e.g. 9 for a three-member enum, is
                     // rejected here.
-                    OptionError = Enum.IsDefined(typeof(TEnum), UserIntInput);
+                    OptionValid = Enum.IsDefined(typeof(TEnum), UserIntInput);
                 }
-                if (!OptionError)
+                if (!OptionValid)
                 {
                     var myColor = Console.ForegroundColor;
                     Console.ForegroundColor = ConsoleColor.DarkRed;
@@ -56,7 +54,7 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
 
                 Console.Clear();
 
-            } while (!OptionError);
+            } while (!OptionValid);
 
             // The boxing round trip is needed because a generic TEnum cannot be cast directly from
             // int.
@@ -68,7 +66,7 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
         /// </summary>
         public static KeyValuePair<int, string> GetUserChoiceInList(Dictionary<int, string> Choices, string Title = "Escolha uma opção")
         {
-            bool OptionError = false;
+            bool OptionValid = false;
 
             string UserStringInput;
             int UserIntInput;
@@ -83,12 +81,12 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
 
                 UserStringInput = Console.ReadLine();
 
-                OptionError = int.TryParse(UserStringInput, out UserIntInput);
-                if (OptionError)
+                OptionValid = int.TryParse(UserStringInput, out UserIntInput);
+                if (OptionValid)
                 {
-                    OptionError = Choices.ContainsKey(UserIntInput);
+                    OptionValid = Choices.ContainsKey(UserIntInput);
                 }
-                if (!OptionError)
+                if (!OptionValid)
                 {
                     var myColor = Console.ForegroundColor;
                     Console.ForegroundColor = ConsoleColor.DarkRed;
@@ -99,7 +97,7 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
 
                 Console.Clear();
 
-            } while (!OptionError);
+            } while (!OptionValid);
             return Choices.Where(c => c.Key == UserIntInput).First();
         }
         /// <summary>

@@ -402,8 +402,6 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
 
             startInfo.Arguments = Args;
             startInfo.Verb = "runas";
-            var process = new Process();
-            process.EnableRaisingEvents = true;
             using var p = Process.Start(startInfo);
             p.WaitForExit();
             var exitCode = p.ExitCode;

@@ -15,11 +15,11 @@ namespace CosmosProIntegrationDataAgent.Extensions
 
             // Trigger keys are copied into a list first, so the unschedule call gets a fixed set;
             // with no triggers it gets an empty collection and nothing is removed.
-            ReadOnlyCollection<TriggerKey> schedulerjobkey = new ReadOnlyCollection<TriggerKey>(
+            ReadOnlyCollection<TriggerKey> JobTriggerKeys = new ReadOnlyCollection<TriggerKey>(
                 (from t in (await scheduler.GetTriggersOfJob(jobkey))
                  select t.Key).ToList());
 
-            await scheduler.UnscheduleJobs(schedulerjobkey);
+            await scheduler.UnscheduleJobs(JobTriggerKeys);
 
 
         }

@@ -59,7 +59,7 @@ namespace CosmosProIntegrationDataAgent.Extensions
                         using (ManagementObjectCollection Results = wmiService.Get())
                         foreach (var obj in Results)
                         {
-                            sMode = ((ManagementObject)obj).GetPropertyValue("StartMode").ToString();
+                            sMode = obj.GetPropertyValue("StartMode").ToString();
                             switch (sMode)
                             {
                                 case "Auto":

@@ -25,7 +25,7 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
         private readonly WindowsServiceExecutingService _WindowsServiceExecuting;
         private readonly WindowsRegistryConfigService _WindowsRegistryConfigService;
         private readonly CosmosProTenantDatabaseContextFactory _CosmosProTenantDatabaseContextFactory;
-        private readonly ValidateCentralTokensUtil _ValidateTenantTokenUtil;
+        private readonly ValidateCentralTokensUtil _ValidateCentralTokensUtil;
         private readonly string Enter = Environment.NewLine;
 
         /// <summary>
@@ -34,15 +34,15 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
         /// </summary>
         private CosmosProTenantDatabaseContext _CosmosProTenantDatabaseContext;
 
-        public ConsoleUIConfigImplementation(CosmosProCentralDatabaseContext cosmosProCentralDatabaseContext, CosmosProTenantDatabaseContextFactory cosmosProTenantDatabaseContextFactory, WindowsServiceExecutingService windowsServiceExecutingProperties, WindowsRegistryConfigService windowsRegistryConfigService, ValidateCentralTokensUtil validateTokensUtil)
+        public ConsoleUIConfigImplementation(CosmosProCentralDatabaseContext cosmosProCentralDatabaseContext, CosmosProTenantDatabaseContextFactory cosmosProTenantDatabaseContextFactory, WindowsServiceExecutingService windowsServiceExecutingService, WindowsRegistryConfigService windowsRegistryConfigService, ValidateCentralTokensUtil validateCentralTokensUtil)
         {
             _WindowsRegistryConfigService = windowsRegistryConfigService;
 
 
             _CosmosProCentralDatabaseContext = cosmosProCentralDatabaseContext;
             _CosmosProTenantDatabaseContextFactory = cosmosProTenantDatabaseContextFactory;
-            _WindowsServiceExecuting = windowsServiceExecutingProperties;
-            _ValidateTenantTokenUtil = validateTokensUtil;
+            _WindowsServiceExecuting = windowsServiceExecutingService;
+            _ValidateCentralTokensUtil = validateCentralTokensUtil;
         }
 
 
@@ -218,7 +218,7 @@ namespace CosmosProIntegrationDataAgent.ConsoleApp
             bool TenantTokenIsValid = false;
             try
             {
-                (TenantTokenIsValid, tenant) = _ValidateTenantTokenUtil.ValidateCosmosTenantToken(TenantToken).Result;
+                (TenantTokenIsValid, tenant) = _ValidateCentralTokensUtil.ValidateCosmosTenantToken(TenantToken).Result;
             }
             catch (Exception ex)
             {
